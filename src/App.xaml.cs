@@ -1,0 +1,8 @@
+namespace LayoutManager
+{
+  using System.Windows;
+
+  public partial class App : Application
+  {
+  }
+}

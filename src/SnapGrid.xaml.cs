@@ -1,0 +1,12 @@
+namespace LayoutManager
+{
+  using System.Windows.Controls;
+
+  public partial class SnapGrid : Canvas
+  {
+    public SnapGrid()
+    {
+      InitializeComponent();
+    }
+  }
+}

@@ -270,6 +270,9 @@ namespace LayoutManager
 
         public static void WriteLog(Exception e)
         {
+            if (!Directory.Exists(Path.Combine(_APPDATA_FOLDER,"LayoutDesigner")))
+                Directory.CreateDirectory(Path.Combine(_APPDATA_FOLDER,"LayoutDesigner"));
+
             using (StreamWriter file = new StreamWriter(File.Open(Path.Combine(_APPDATA_FOLDER,ERRORLOG_FILE_NAME), FileMode.Append)))
             {
                 try
@@ -290,6 +293,9 @@ namespace LayoutManager
 
         public static void WriteLog(string s)
         {
+            if (!Directory.Exists(Path.Combine(_APPDATA_FOLDER,"LayoutDesigner")))
+                Directory.CreateDirectory(Path.Combine(_APPDATA_FOLDER,"LayoutDesigner"));
+
             using (StreamWriter file = new StreamWriter(File.Open(Path.Combine(_APPDATA_FOLDER,ERRORLOG_FILE_NAME), FileMode.Append)))
             {
                 try

@@ -20,14 +20,14 @@ namespace LayoutManager
         {
             InitializeComponent();
             DataContext DBManip = new DataContext(DataConstants.DB_CONNECTION_STRING);
-            this.LayoutView_DataGrid.ItemsSource = DBManip.GetTable<MainWindow>().ToList();
+            this.LayoutView_DataGrid.ItemsSource = DBManip.GetTable<LayoutClass>().ToList();
             DBManip.Dispose();
         }
 
         private void ImportButton_Clicked(object sender, RoutedEventArgs e)
         {
             this.DialogResult = true;
-            this.SelectedRow = ((MainWindow)this.LayoutView_DataGrid.SelectedItem).Id;
+            this.SelectedRow = ((LayoutClass)this.LayoutView_DataGrid.SelectedItem).Id;
             this.Close();
         }
         public int SelectedRow

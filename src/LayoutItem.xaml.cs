@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using LayoutManager.Layouts;
 
 namespace LayoutManager
 {
@@ -299,7 +298,7 @@ namespace LayoutManager
                     }
                     break;
 
-                case "WRKCTRID":
+                case "Wrkctrid":
                     Valid = false;
                     break;
             }
@@ -345,7 +344,7 @@ namespace LayoutManager
                 {
                     SendPropertyChanging();
                     _wrkctrid = value;
-                    SendPropertyChanged("WRKCTRID");
+                    SendPropertyChanged("Wrkctrid");
                 }
             }
         }

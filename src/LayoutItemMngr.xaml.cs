@@ -5,25 +5,26 @@ namespace LayoutManager
     /// <summary>
     /// Interaction logic for LayoutItemMngr.xaml
     /// </summary>
-    public partial class DeviceManager : Window
+    public partial class LayoutItemMngr : Window
     {
         LayoutItem dev;
-        public DeviceManager()
+        public LayoutItemMngr()
         {
             InitializeComponent();
         }
-        public DeviceManager(LayoutItem dev)
+        public LayoutItemMngr(LayoutItem dev)
         {
             this.dev = dev;
             InitializeComponent();
             this.IconImage.Source = dev.img_icon.Source;
-            this.WRKCTRIDBox.Text = dev.WRKCTRID;
+            this.WRKCTRIDBox.Text = dev.Wrkctrid;
         }
 
         private void button1_Click(object sender, RoutedEventArgs e)
         {
-            int t= MainWindow.mlst_device_list.IndexOf(this.dev);
-            MainWindow.mlst_device_list[t].WRKCTRID = WRKCTRIDBox.Text;
+            int t= MainWindow.MlstDeviceList.IndexOf(this.dev);
+            MainWindow.MlstDeviceList[t].Wrkctrid = WRKCTRIDBox.Text;
+            Close();
         }
     }
 }

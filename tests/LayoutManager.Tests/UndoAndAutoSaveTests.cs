@@ -1,4 +1,3 @@
-using LayoutManager;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]

@@ -119,6 +119,7 @@ namespace LayoutManager
             }
 
             MlstImageLibrary = DataSourceClass.LoadExternalResources();
+            DatabaseOperationEnable(_databaseEnable);
 
             if (MlstImageLibrary != null)
                 MainListBox.ItemsSource = MlstImageLibrary;
@@ -716,6 +717,8 @@ namespace LayoutManager
             {
                 el.Delete();
             }
+            MdevDragDevice.Clear();
+            MdevDragTexts.Clear();
             ViewRowSearch_Handler(sender, e);
             RowView.Items.Refresh();
         }
@@ -1121,6 +1124,7 @@ namespace LayoutManager
         {
             _undoBuffer.Clear();
             _redoBuffer.Clear();
+            CheckUndoRedoBuffer();
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace LayoutManager
         public static byte[] FileToBytes(string FilePath)
         {
             byte[] buff = null;
-            using (System.IO.FileStream fs = new System.IO.FileStream(FilePath, System.IO.FileMode.Open))
+            using (System.IO.FileStream fs = new System.IO.FileStream(FilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
             {
                 buff = new byte[fs.Length];
                 fs.Read(buff, 0, (int)fs.Length);

@@ -230,7 +230,7 @@ namespace LayoutManager
         public static byte[] FileToBytes(string FilePath)
         {
             byte[] img = null;
-            using(FileStream fs = new FileStream(FilePath, FileMode.Open))
+            using(FileStream fs = new FileStream(FilePath, FileMode.Open, FileAccess.Read))
             {
                 img = new byte[fs.Length];
                 fs.Read(img,0,(int)fs.Length);
@@ -260,11 +260,13 @@ namespace LayoutManager
         {
             get
             {
-                MemoryStream ms = new MemoryStream();
-                System.Drawing.Bitmap b = Properties.Resources.NoImage;
-                b.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
-                byte[] retVal = ms.ToArray();
-                return retVal;
+                using (MemoryStream ms = new MemoryStream())
+                using (System.Drawing.Bitmap b = Properties.Resources.NoImage)
+                {
+                    b.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
+                    byte[] retVal = ms.ToArray();
+                    return retVal;
+                }
             }
         }
 

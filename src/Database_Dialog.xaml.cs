@@ -26,6 +26,7 @@ namespace LayoutManager
 
         private void ImportButton_Clicked(object sender, RoutedEventArgs e)
         {
+            if (this.LayoutView_DataGrid.SelectedItem == null) return;
             this.DialogResult = true;
             this.SelectedRow = ((LayoutClass)this.LayoutView_DataGrid.SelectedItem).Id;
             this.Close();

@@ -49,7 +49,7 @@ namespace LayoutManager
         private global::System.Nullable<System.DateTime> _dateTo;
 
         [System.Runtime.Serialization.DataMemberAttribute(Name = "IsWebLayout")]
-        private bool _isWebLayout;
+        private bool? _isWebLayout = false;
 
         [System.Runtime.Serialization.DataMemberAttribute(Name = "InsUser")]
         private string _insUser = System.Environment.UserName;
@@ -107,7 +107,7 @@ namespace LayoutManager
             bool descriptionOk = false;
             if (!string.IsNullOrEmpty(_description)) descriptionOk = true;
             bool dateOk = (_dateFrom.HasValue && _dateTo.HasValue && _dateFrom.Value < _dateTo);
-            bool layoutOk = this.Layout.Length > 0;
+            bool layoutOk = this.Layout != null && this.Layout.Length > 0;
             _valid = nameOk & dateOk & layoutOk;
             if (!_valid | !descriptionOk)
             {
@@ -128,6 +128,7 @@ namespace LayoutManager
                 ms.Position = 0;
                 result = (LayoutClass)ser.ReadObject(ms);
             }
+            result.Errors = new List<ErrorItem>();
             result._MM_C_LayoutItems = new EntitySet<LayoutItem>(new Action<LayoutItem>(result.attach_MM_C_LayoutItems), new Action<LayoutItem>(result.detach_MM_C_LayoutItems));
             result._MM_C_LayoutTexts = new EntitySet<LayoutTexts>(new Action<LayoutTexts>(result.attach_MM_C_LayoutTexts), new Action<LayoutTexts>(result.detach_MM_C_LayoutTexts));
             return result;
@@ -167,7 +168,7 @@ namespace LayoutManager
                 {
                     this.SendPropertyChanging();
                     this._name = value.Trim();
-                    this.SendPropertyChanged("Name");
+                    this.SendPropertyChanged("LayoutName");
                     DataSourceClass.SetApplicationTitle();
                 }
             }
@@ -350,7 +351,7 @@ namespace LayoutManager
         }
 
         [global::System.Data.Linq.Mapping.ColumnAttribute(Name = "IsWebLayout", DbType = "bit NULL")]
-        public bool IsWebLayout
+        public bool? IsWebLayout
         {
             get
             {

@@ -100,8 +100,8 @@ namespace LayoutManager
             ShapeId = info.GetInt32("ShapeId");
             OnlineX = info.GetInt32("Online_X");
             OnlineY = info.GetInt32("Online_Y");
-            LcdScale = info.GetInt32("LCD_Scale");
-            MonitorScale = info.GetInt32("Monitor_Scale");
+            LcdScale = info.GetDecimal("LCD_Scale");
+            MonitorScale = info.GetDecimal("Monitor_Scale");
         }
 
         private void ItemCopy(object sender, RoutedEventArgs e)
@@ -449,7 +449,7 @@ namespace LayoutManager
                     {
                         _layoutId = 0;
                     }
-                    SendPropertyChanged("MM_C_Layout");
+                    SendPropertyChanged("MainLayout");
                 }
             }
         }

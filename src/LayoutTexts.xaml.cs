@@ -158,7 +158,7 @@ namespace LayoutManager
                     {
                         _layoutId = 0;
                     }
-                    SendPropertyChanged("MM_C_Layout");
+                    SendPropertyChanged("Layout");
                 }
             }
         }

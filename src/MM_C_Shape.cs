@@ -27,6 +27,7 @@ namespace LayoutManager
 		
 		public MM_C_Shape()
 		{
+			this._MM_C_LayoutItems = new EntitySet<LayoutItem>();
 		}
 		
 		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_id", AutoSync=AutoSync.OnInsert, DbType="Int NOT NULL IDENTITY", IsPrimaryKey=true, IsDbGenerated=true)]

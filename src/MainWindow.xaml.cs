@@ -67,6 +67,8 @@ namespace LayoutManager
 
         private static bool _editEnable;
 
+        private bool _layoutSaved;
+
         private Point _startDrag;
 
         /// <summary>
@@ -166,11 +168,13 @@ namespace LayoutManager
                 {
                     if (DataSourceClass._CURRENT_FILE != null)
                     {
+                        _layoutSaved = false;
                         SaveExecuted(null, null);
+                        cancel = !_layoutSaved;
                     }
                     else
                     {
-                        SaveToDbClick(null, null);
+                        cancel = !SqlSerialize();
                     }
                 }
             }
@@ -945,7 +949,8 @@ namespace LayoutManager
                 {
                     //Save document
                     DataSourceClass.CURRENT_FILE = dlg.FileName;
-                    if (Serialize(dlg.FileName))
+                    _layoutSaved = Serialize(dlg.FileName);
+                    if (_layoutSaved)
                     {
                         MessageBox.Show(Properties.Texts.LayoutSaved, Properties.Texts.File,
                             MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -970,7 +975,8 @@ namespace LayoutManager
             }
             else
             {
-                if (Serialize(DataSourceClass.CURRENT_FILE))
+                _layoutSaved = Serialize(DataSourceClass.CURRENT_FILE);
+                if (_layoutSaved)
                 {
                     MessageBox.Show(Properties.Texts.LayoutSaved, Properties.Texts.File, MessageBoxButton.OK,
                         MessageBoxImage.Asterisk);
@@ -1193,7 +1199,7 @@ namespace LayoutManager
             MlstDeviceList.AddRange(new List<LayoutItem>(temp.MM_C_LayoutItems.ToList()));
             MlstTextsList.AddRange(new List<LayoutTexts>(temp.MM_C_LayoutTexts.ToList()));
             //Check if background changed
-            if (!second.Peek().Layout.Equals(Layout.Layout))
+            if (!Equals(second.Peek().Layout, Layout.Layout))
             {
                 MainCanvasBackgroundInit();
             }
@@ -1261,11 +1267,11 @@ namespace LayoutManager
                 new XAttribute("Name", Layout.LayoutName),
                 new XAttribute("OnlineHeight", Layout.OnlineHeight),
                 new XAttribute("OnlineWidth", Layout.OnlineWidth),
-                new XAttribute("Description", Layout.Description),
-                new XAttribute("Layout", Convert.ToBase64String(Layout.Layout.ToArray())),
+                new XAttribute("Description", Layout.Description ?? ""),
+                new XAttribute("Layout", Convert.ToBase64String(Layout.Layout == null ? new byte[0] : Layout.Layout.ToArray())),
                 new XAttribute("ValidFrom", Layout.DateFrom),
-                new XAttribute("ValidTo", Layout.DateTo),
-                new XAttribute("IsWebLayout", Layout.IsWebLayout));
+                new XAttribute("ValidTo", Layout.DateTo ?? DateTime.MinValue),
+                new XAttribute("IsWebLayout", Layout.IsWebLayout ?? false));
 
             //Final
             var xdoc = new XDocument(
@@ -1334,7 +1340,7 @@ namespace LayoutManager
                             OnlineWidth = Convert.ToInt32(dev.Attribute("OnlineWidth").Value),
                             Description = (dev.Attribute("Description").Value),
                             DateFrom = DateTime.Parse(dev.Attribute("ValidFrom").Value),
-                            DateTo = DateTime.Parse(dev.Attribute("ValidTo").Value),
+                            DateTo = DateTime.Parse(dev.Attribute("ValidTo").Value) != DateTime.MinValue ? DateTime.Parse(dev.Attribute("ValidTo").Value) : (DateTime?)null,
                             InsDate = DateTime.Parse(dev.Attribute("InsDate").Value) != DateTime.MinValue ? DateTime.Parse(dev.Attribute("InsDate").Value) : (DateTime?)null,
                             IsWebLayout = bool.Parse(dev.Attribute("IsWebLayout").Value)
                         };
@@ -1406,6 +1412,7 @@ namespace LayoutManager
                 {
                     MessageBox.Show(Properties.Texts.DBUnconsistentError);
                     DataSourceClass.WriteLog(ex);
+                    return false;
                 }
 
                 if (result != null) // update

@@ -88,7 +88,7 @@ namespace LayoutManager {
             
             foreach (System.Data.DataRow row in instances.Rows)
             {
-                _buffer.Add(row[0].ToString() + "\\" + row[1].ToString());
+                _buffer.Add(row[1].ToString().Length > 0 ? row[0].ToString() + "\\" + row[1].ToString() : row[0].ToString());
             }
             
             Server.ItemsSource = _buffer;
@@ -149,6 +149,12 @@ namespace LayoutManager {
             
             #line 64 "..\..\PreferencesDialog.xaml"
             this.CStringCheckBox.Checked += new System.Windows.RoutedEventHandler(this.CStringCheckBoxChecked);
+            
+            #line default
+            #line hidden
+            
+            #line 64 "..\..\PreferencesDialog.xaml"
+            this.CStringCheckBox.Unchecked += new System.Windows.RoutedEventHandler(this.CStringCheckBoxChecked);
             
             #line default
             #line hidden

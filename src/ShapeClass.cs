@@ -127,7 +127,8 @@ namespace LayoutManager
         {
           this.SendPropertyChanging();
           this._Shape = value;
-          this.SendPropertyChanged("Shape");
+          this.SendPropertyChanged("ShapeImage");
+          this.SendPropertyChanged("ShapeBitmap");
         }
       }
     }
@@ -184,6 +185,7 @@ namespace LayoutManager
           }
           catch
           {
+            temp = new BitmapImage();
             temp.BeginInit();
             temp.StreamSource = new MemoryStream(DataSourceClass.DefaultByteImage);
             temp.EndInit();
@@ -223,7 +225,7 @@ namespace LayoutManager
       {
         return !(string.IsNullOrEmpty(Name) ||
           ShapeImage.Length == 0 ||
-          !(DateFrom < DateTo));
+          (DateTo.HasValue && !(DateFrom < DateTo)));
       }
 
     }

@@ -102,8 +102,17 @@ namespace LayoutManager {
         private void OKButton_Click(object sender, System.Windows.RoutedEventArgs e) {
             if(Current.id!=0 && Current.Valid)
             {
+                try
+                {
                     con.SubmitChanges();
-                    this.Close();   
+                }
+                catch
+                {
+                    MessageBox.Show(Properties.Texts.DBOperationError, Properties.Texts.DBError, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    return;
+                }
+                this.DialogResult = true;
+                this.Close();
             }
             else
             {
@@ -117,6 +126,7 @@ namespace LayoutManager {
                     catch
                     {
                         MessageBox.Show(Properties.Texts.DBOperationError, Properties.Texts.DBError, MessageBoxButton.OK, MessageBoxImage.Hand);
+                        return;
                     }
                     this.DialogResult = true;
                     this.Close();
@@ -141,7 +151,7 @@ namespace LayoutManager {
             {
                 try
                 {
-                    using (System.IO.FileStream fs = new System.IO.FileStream(dlg.FileName, System.IO.FileMode.Open))
+                    using (System.IO.FileStream fs = new System.IO.FileStream(dlg.FileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                     {
                         byte[] image_buffer = new byte[fs.Length];
 
@@ -178,7 +188,7 @@ namespace LayoutManager {
         
         private void ValidFromCalendarChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e) {
             ((System.Windows.Controls.Primitives.Popup)ValidFromCalendar.Parent).IsOpen = false;
-            Current.DateFrom = ValidFromCalendar.SelectedDates[0].Date;
+            if (ValidFromCalendar.SelectedDates.Count > 0) Current.DateFrom = ValidFromCalendar.SelectedDates[0].Date;
         }
         
         private void CalendarButtonToClick(object sender, System.Windows.RoutedEventArgs e) {
@@ -194,7 +204,7 @@ namespace LayoutManager {
         
         private void ValidToCalendarChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e) {
             ((System.Windows.Controls.Primitives.Popup)ValidToCalendar.Parent).IsOpen = false;
-            Current.DateTo = ValidToCalendar.SelectedDates[0].Date;
+            if (ValidToCalendar.SelectedDates.Count > 0) Current.DateTo = ValidToCalendar.SelectedDates[0].Date;
         }
         
         private void CalendarLostFocus(object sender, System.Windows.RoutedEventArgs e) {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.Linq;
 using Xunit;
 
@@ -36,7 +37,19 @@ namespace LayoutManager.Tests
 
             ShapeClass noEnd = ValidShape();
             noEnd.DateTo = null;
-            Assert.False(noEnd.Valid);
+            Assert.True(noEnd.Valid);
+        }
+
+        [Fact]
+        public void NewImageNotifiesTheImageAndTheBitmap()
+        {
+            ShapeClass shape = ValidShape();
+            var changed = new List<string>();
+            shape.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+
+            shape.ShapeImage = new byte[] { 4, 5 };
+
+            Assert.Equal(new[] { "ShapeImage", "ShapeBitmap" }, changed);
         }
 
         [Fact]

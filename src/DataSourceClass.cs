@@ -55,14 +55,14 @@ namespace LayoutManager
         public static List<ImageSource> LoadResourceDLL(string uri)
         {
             AssemblyName a = AssemblyName.GetAssemblyName(uri);
-            Assembly test = Assembly.Load(a);
-            string[] resourceNames = test.GetManifestResourceNames();
+            Assembly assembly = Assembly.Load(a);
+            string[] resourceNames = assembly.GetManifestResourceNames();
             List<ImageSource> lst = new List<ImageSource>();
             foreach (string resource in resourceNames)
             {
                 BitmapImage bmp = new BitmapImage();
                 bmp.BeginInit();
-                bmp.StreamSource = test.GetManifestResourceStream(resource);
+                bmp.StreamSource = assembly.GetManifestResourceStream(resource);
                 bmp.EndInit();
                 bmp.Freeze();
                 lst.Add(bmp);

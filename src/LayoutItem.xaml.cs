@@ -62,7 +62,7 @@ namespace LayoutManager
 
         }
 
-        public LayoutItem(int icon, double x, double y)
+        public LayoutItem(int shapeId, double x, double y)
         {
             this.InitializeComponent();
 
@@ -76,7 +76,7 @@ namespace LayoutManager
 
             OnlineX = (int)x;
             OnlineY = (int)y;
-            ShapeId = icon;
+            ShapeId = shapeId;
 
             MonitorScale = (decimal)((MainWindow)Application.Current.MainWindow).ItemScale;
 

@@ -20,7 +20,7 @@ namespace LayoutManager
             this.WRKCTRIDBox.Text = dev.Wrkctrid;
         }
 
-        private void button1_Click(object sender, RoutedEventArgs e)
+        private void OKButton_Click(object sender, RoutedEventArgs e)
         {
             int t= MainWindow.MlstDeviceList.IndexOf(this.dev);
             MainWindow.MlstDeviceList[t].Wrkctrid = WRKCTRIDBox.Text;

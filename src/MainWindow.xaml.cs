@@ -631,10 +631,10 @@ namespace LayoutManager
             diag.ShowDialog();
             if (diag.DialogResult == true)
             {
-                diag.temp.OnlineX = (int)position.X;
-                diag.temp.OnlineY = (int)position.Y;
+                diag.LayoutText.OnlineX = (int)position.X;
+                diag.LayoutText.OnlineY = (int)position.Y;
 
-                MlstTextsList.Add(diag.temp);
+                MlstTextsList.Add(diag.LayoutText);
             }
             MainCanvasRefresh();
         }
@@ -1094,9 +1094,9 @@ namespace LayoutManager
 
         private void DatabaseOperationEnable(bool enabled)
         {
-            DatabaseMenuItem1.IsEnabled = enabled;
-            DatabaseMenuItem2.IsEnabled = enabled;
-            DatabaseMenuItem3.IsEnabled = enabled;
+            OpenFromDbMenuItem.IsEnabled = enabled;
+            SaveToDbMenuItem.IsEnabled = enabled;
+            ManageShapesMenuItem.IsEnabled = enabled;
             AddShapeMenu.IsEnabled = enabled;
             ListBoxShapeManagerMenuItem.IsEnabled = enabled;
             DbOpenButton.IsEnabled = enabled;
@@ -1162,7 +1162,7 @@ namespace LayoutManager
             CheckUndoRedoBuffer();
         }
 
-        private bool IsEmptyUndo
+        private bool CanUndo
         {
             get
             {
@@ -1174,7 +1174,7 @@ namespace LayoutManager
             }
         }
 
-        private bool IsEmptyRedo
+        private bool CanRedo
         {
             get
             {
@@ -1220,8 +1220,8 @@ namespace LayoutManager
 
         private void CheckUndoRedoBuffer()
         {
-            Undo_Button.IsEnabled = IsEmptyUndo;
-            Redo_Button.IsEnabled = IsEmptyRedo;
+            Undo_Button.IsEnabled = CanUndo;
+            Redo_Button.IsEnabled = CanRedo;
         }
 
         #endregion Undo/Redo

@@ -17,7 +17,7 @@ namespace LayoutManager {
         private System.Data.Linq.DataContext con;
         
         #line 69 "..\..\ShapeMngr.xaml"
-        internal System.Windows.Controls.GroupBox groupBox2;
+        internal System.Windows.Controls.GroupBox ImageBox;
         
         #line default
         #line hidden
@@ -35,7 +35,7 @@ namespace LayoutManager {
         #line hidden
         
         #line 100 "..\..\ShapeMngr.xaml"
-        internal System.Windows.Controls.Button button1;
+        internal System.Windows.Controls.Button BrowseButton;
         
         #line default
         #line hidden
@@ -238,7 +238,7 @@ namespace LayoutManager {
             switch (connectionId)
             {
             case 1:
-            this.groupBox2 = ((System.Windows.Controls.GroupBox)(target));
+            this.ImageBox = ((System.Windows.Controls.GroupBox)(target));
             return;
             case 2:
             this.ShapeIcon = ((System.Windows.Controls.Image)(target));
@@ -253,16 +253,16 @@ namespace LayoutManager {
             #line hidden
             return;
             case 4:
-            this.button1 = ((System.Windows.Controls.Button)(target));
+            this.BrowseButton = ((System.Windows.Controls.Button)(target));
             
             #line 100 "..\..\ShapeMngr.xaml"
-            this.button1.Click += new System.Windows.RoutedEventHandler(this.BrowseButton_Click);
+            this.BrowseButton.Click += new System.Windows.RoutedEventHandler(this.BrowseButton_Click);
             
             #line default
             #line hidden
             
             #line 100 "..\..\ShapeMngr.xaml"
-            this.button1.GotKeyboardFocus += new System.Windows.Input.KeyboardFocusChangedEventHandler(this.CalendarLostFocus);
+            this.BrowseButton.GotKeyboardFocus += new System.Windows.Input.KeyboardFocusChangedEventHandler(this.CalendarLostFocus);
             
             #line default
             #line hidden

@@ -19,13 +19,13 @@ namespace LayoutManager
         {
             set
             {
-                label1.Content = value;
+                InfoLabel.Content = value;
             }
         }
 
         private void SmallInfo_MouseLeave(object sender, RoutedEventArgs e)
         {
-            label1.Content = Parent.GetType();
+            InfoLabel.Content = Parent.GetType();
 
             Canvas p = (Canvas)Parent;
             p.Children.Remove(this);

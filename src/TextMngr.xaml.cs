@@ -10,7 +10,7 @@ namespace LayoutManager
         /// <summary>
         /// the text being edited, or the new one once the dialog returns true
         /// </summary>
-        public LayoutTexts temp;
+        public LayoutTexts LayoutText;
 
         public TextMngr()
         {
@@ -19,7 +19,7 @@ namespace LayoutManager
 
         public TextMngr(LayoutTexts text)
         {
-            temp = text;
+            LayoutText = text;
             InitializeComponent();
             TextCzBox.Text = text.TextCz;
             TextEnBox.Text = text.TextEn;
@@ -28,13 +28,13 @@ namespace LayoutManager
 
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
-            if (temp == null)
+            if (LayoutText == null)
             {
-                temp = new LayoutTexts();
+                LayoutText = new LayoutTexts();
             }
-            temp.TextCz = TextCzBox.Text;
-            temp.TextEn = TextEnBox.Text;
-            temp.Number = NumberBox.Text;
+            LayoutText.TextCz = TextCzBox.Text;
+            LayoutText.TextEn = TextEnBox.Text;
+            LayoutText.Number = NumberBox.Text;
             DialogResult = true;
         }
     }

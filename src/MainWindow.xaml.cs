@@ -279,8 +279,7 @@ namespace LayoutManager
                 //See if the item being dropped is a FileDrop
                 if (formats.Contains("FileName"))
                 {
-                    var sFilenames = ((string[])e.Data.GetData("FileName"))[0];
-                    filename = sFilenames;
+                    filename = ((string[])e.Data.GetData("FileName"))[0];
                 }
 
 
@@ -498,21 +497,15 @@ namespace LayoutManager
             {
                 UpdateUndoBuffer();
                 //Store online position
-                foreach (var bb in MdevDragDevice)
+                foreach (var el in MdevDragDevice)
                 {
-                    LayoutItem el = bb;
-                    int online_x = (int)el.Margin.Left;
-                    int online_y = (int)el.Margin.Top;
-                    el.OnlineX = online_x;
-                    el.OnlineY = online_y;
+                    el.OnlineX = (int)el.Margin.Left;
+                    el.OnlineY = (int)el.Margin.Top;
                 }
-                foreach (var aa in MdevDragTexts)
+                foreach (var el in MdevDragTexts)
                 {
-                    LayoutTexts el = aa;
-                    int online_x = (int)el.Margin.Left;
-                    int online_y = (int)el.Margin.Top;
-                    el.OnlineX = online_x;
-                    el.OnlineY = online_y;
+                    el.OnlineX = (int)el.Margin.Left;
+                    el.OnlineY = (int)el.Margin.Top;
                 }
             }
             else if (_selectRectangle != null)
@@ -529,8 +522,7 @@ namespace LayoutManager
                                                             it.OnlineY < y + _selectRectangle.ActualHeight).ToList();
                 foreach (LayoutItem el in MdevDragDevice)
                 {
-                    LayoutItem le = el;
-                    le.Select();
+                    el.Select();
                 }
 
                 MdevDragTexts = MlstTextsList.Where(it => it.OnlineX > x && it.OnlineY > y &&
@@ -538,8 +530,7 @@ namespace LayoutManager
                                                           it.OnlineY < y + _selectRectangle.ActualHeight).ToList();
                 foreach (LayoutTexts el in MdevDragTexts)
                 {
-                    LayoutTexts le = el;
-                    le.Select();
+                    el.Select();
                 }
                 MainCanvas.Children.Remove(_selectRectangle);
             }
@@ -1329,22 +1320,18 @@ namespace LayoutManager
                 }).ToList();
 
                 Layout = xDoc.Descendants("Layout").Select(
-                    dev =>
+                    dev => new LayoutClass
                     {
-                        var temp_Layout = new LayoutClass
-                        {
-                            Id = Convert.ToInt32(dev.Attribute("Id").Value),
-                            LayoutName = (dev.Attribute("Name").Value),
-                            Layout = (Binary)Convert.FromBase64String(dev.Attribute("Layout").Value),
-                            OnlineHeight = Convert.ToInt32(dev.Attribute("OnlineHeight").Value),
-                            OnlineWidth = Convert.ToInt32(dev.Attribute("OnlineWidth").Value),
-                            Description = (dev.Attribute("Description").Value),
-                            DateFrom = DateTime.Parse(dev.Attribute("ValidFrom").Value),
-                            DateTo = DateTime.Parse(dev.Attribute("ValidTo").Value) != DateTime.MinValue ? DateTime.Parse(dev.Attribute("ValidTo").Value) : (DateTime?)null,
-                            InsDate = DateTime.Parse(dev.Attribute("InsDate").Value) != DateTime.MinValue ? DateTime.Parse(dev.Attribute("InsDate").Value) : (DateTime?)null,
-                            IsWebLayout = bool.Parse(dev.Attribute("IsWebLayout").Value)
-                        };
-                        return temp_Layout;
+                        Id = Convert.ToInt32(dev.Attribute("Id").Value),
+                        LayoutName = dev.Attribute("Name").Value,
+                        Layout = Convert.FromBase64String(dev.Attribute("Layout").Value),
+                        OnlineHeight = Convert.ToInt32(dev.Attribute("OnlineHeight").Value),
+                        OnlineWidth = Convert.ToInt32(dev.Attribute("OnlineWidth").Value),
+                        Description = dev.Attribute("Description").Value,
+                        DateFrom = DateTime.Parse(dev.Attribute("ValidFrom").Value),
+                        DateTo = DateTime.Parse(dev.Attribute("ValidTo").Value) != DateTime.MinValue ? DateTime.Parse(dev.Attribute("ValidTo").Value) : (DateTime?)null,
+                        InsDate = DateTime.Parse(dev.Attribute("InsDate").Value) != DateTime.MinValue ? DateTime.Parse(dev.Attribute("InsDate").Value) : (DateTime?)null,
+                        IsWebLayout = bool.Parse(dev.Attribute("IsWebLayout").Value)
                     }).FirstOrDefault();
 
                 if (MlstDeviceList.Count > 0)
@@ -1403,10 +1390,9 @@ namespace LayoutManager
                 var result = default(LayoutClass);
                 try
                 {
-                    result =
- dc.GetTable<LayoutClass>()
- .Where(lay => lay.Id == Layout.Id)
- .FirstOrDefault();
+                    result = dc.GetTable<LayoutClass>()
+                        .Where(lay => lay.Id == Layout.Id)
+                        .FirstOrDefault();
                 }
                 catch (Exception ex)
                 {
@@ -1441,9 +1427,9 @@ namespace LayoutManager
                 {
                     dc.SubmitChanges();
                     Layout.Id = dc.GetTable<LayoutClass>()
-.Where(@record => @record.LayoutName == Layout.LayoutName && @record.InsDate == Layout.InsDate)
-.Select(@record => @record.Id)
-.FirstOrDefault();
+                        .Where(lay => lay.LayoutName == Layout.LayoutName && lay.InsDate == Layout.InsDate)
+                        .Select(lay => lay.Id)
+                        .FirstOrDefault();
                     MessageBox.Show(Properties.Texts.LayoutSaved, Properties.Texts.Database,
                         MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     DataSourceClass.CURRENT_FILE = null;
@@ -1471,7 +1457,7 @@ namespace LayoutManager
                         sMessageBoxText += ei.Error + "\n";
                     }
                     MessageBox.Show(Properties.Texts.DBSaveValidityError + "\n" + sMessageBoxText,
-  "Layout Validity failed", MessageBoxButton.OK, MessageBoxImage.Error);
+                        "Layout Validity failed", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
                 else
                 {
@@ -1487,10 +1473,9 @@ namespace LayoutManager
             try
             {
                 var dc = new DataContext(DataSourceClass.DB_CONNECTION_STRING);
-                LayoutClass dev =
-dc.GetTable<LayoutClass>()
-.Where(@record => @record.Id == @id)
-.FirstOrDefault();
+                LayoutClass dev = dc.GetTable<LayoutClass>()
+                    .Where(lay => lay.Id == id)
+                    .FirstOrDefault();
 
                 Layout = new LayoutClass(dev);
                 if (dev != null)

@@ -119,7 +119,7 @@ namespace LayoutManager
     {
       get
       {
-        return (this._Shape == null ? (Binary)DataSourceClass.DefaultByteImage : this._Shape);
+        return (this._Shape == null ? DataSourceClass.DefaultByteImage : this._Shape);
       }
       set
       {
